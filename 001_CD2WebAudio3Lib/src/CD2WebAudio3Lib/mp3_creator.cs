@@ -1,0 +1,109 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+
+using Yeti.Lame;
+using Id3Lib;
+using Ripper;
+using Ripper.Wave;
+using Ripper.Win32;
+
+namespace CD2WebAudio3Lib
+{
+	public class mp3_creator
+	{
+		public bool Cancel;
+
+		/// <summary>
+		/// Encodes the wave file with lame.exe, then writes ID3v2 tags into the output. Returns
+		/// true only when the encoder exits with code 0.
+		/// </summary>
+		public bool Create_MP3(String pWaveFileName, String pOutputFileName, uint pBitRate, String pAuthor, String pTitle, String pCopyright, int pMilliseconds)
+		{
+			// An existing output file is moved aside with a timestamp suffix, so it is kept rather
+			// than overwritten.
+			if (File.Exists(pOutputFileName))
+			{
+				File.Move(pOutputFileName, pOutputFileName + @"." + DateTime.Now.ToString("yyyyMMddhhmmss"));
+			}
+
+			string waveFileName = pWaveFileName;
+			// Paths containing spaces are quoted so each stays a single command-line argument.
+			if (waveFileName.Contains(" "))
+			{
+				waveFileName = "\"" + waveFileName + "\"";
+			}
+
+			string outputFileName = pOutputFileName;
+			if (outputFileName.Contains(" "))
+			{
+				outputFileName = "\"" + outputFileName + "\"";
+			}
+
+			// lame.exe must sit in the same folder as the running executable.
+			string filePath = AppPath + "lame.exe";
+			string bitrate = String.Format("-b {0}", pBitRate);
+
+			System.Diagnostics.Process process = new System.Diagnostics.Process();
+			process.StartInfo = new System.Diagnostics.ProcessStartInfo();
+			process.StartInfo.FileName = filePath;
+			process.StartInfo.Arguments = String.Format("{0} {1} {2}", bitrate, waveFileName, outputFileName);
+			process.Start();
+			process.WaitForExit();
+			int result = process.ExitCode;			
+
+			// Write ID3V2 tags:
+			using (FileStream outFile = new FileStream(pOutputFileName, FileMode.Open))
+			{
+				FrameManager.Serialize(create_ID3v2_Tags(pAuthor, pTitle, pCopyright, pMilliseconds), outFile);
+			}
+
+			return (result == 0);
+		}
+
+		FrameModel create_ID3v2_Tags(String pAuthor, String pTitle, String pCopyright, int pMilliseconds)
+		{
+			FrameModel temp = new FrameModel();
+
+			FrameBase tLead = new FrameText("TPE1");
+			temp.Frames.Add(tLead);
+			(tLead as FrameText).Text = pAuthor;
+			tLead = new FrameText("TIT2");
+			temp.Frames.Add(tLead);
+			(tLead as FrameText).Text = pTitle;
+			tLead = new FrameText("TCOP");
+			temp.Frames.Add(tLead);
+			(tLead as FrameText).Text = pCopyright;
+			// TLEN holds the track length in milliseconds.
+			tLead = new FrameText("TLEN");
+			temp.Frames.Add(tLead);
+			(tLead as FrameText).Text = pMilliseconds.ToString();
+
+			return temp;
+		}
+
+		public static String Get_Lame_Version()
+		{
+			BE_VERSION ver = new BE_VERSION();
+			Lame_encDll.beVersion(ver);
+
+			String returnVal ="   LAME version:  ";
+			returnVal += ver.byMajorVersion.ToString() + "." + ver.byMinorVersion.ToString() + "\r\n";
+			returnVal += "   LAME dll version:  ";
+			returnVal += ver.byDLLMajorVersion.ToString() + "." + ver.byDLLMinorVersion.ToString() + "\r\n";
+			return returnVal;
+		}
+
+		String AppPath
+		{
+			get
+			{
+				String returnVal = Application.ExecutablePath;
+				// Keeps the trailing backslash. For example, "C:\App\prog.exe" gives "C:\App\".
+				returnVal = returnVal.Substring(0, returnVal.LastIndexOf(@"\") + 1);
+
+				return returnVal;
+			}
+		}
+	}
+}
