@@ -5,8 +5,6 @@ using System.Windows.Forms;
 
 namespace CD2WebAudio3Lib
 {
-    public delegate void FTPProgressHandler(object sender, decimal pPercentComplete, String pCurrentStatus);
-
 	public class file_to_publish
 	{
 		public event FTPProgressHandler FTPProgress;

@@ -99,6 +99,11 @@ namespace CD2WebAudio3Lib
             // That is, every time I call Load_Tracks, a new handle to the
             // CD Drive is not opened (I check the current letter to the 
             // new letter)
+            // A disc in a newly chosen drive has not been listed yet.
+            if (pDriveLetter != m_DriveLetter)
+            {
+                m_CDLoaded = false;
+            }
             Get_CDDrive(pDriveLetter);
 
             if (m_CDDrive.IsOpened)

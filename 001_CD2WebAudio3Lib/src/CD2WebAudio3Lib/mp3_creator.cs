@@ -5,8 +5,6 @@ using System.IO;
 using Yeti.Lame;
 using Id3Lib;
 using Ripper;
-using Ripper.Wave;
-using Ripper.Win32;
 
 namespace CD2WebAudio3Lib
 {
@@ -28,14 +26,15 @@ namespace CD2WebAudio3Lib
 			}
 
 			string waveFileName = pWaveFileName;
-			// Paths containing spaces are quoted so each stays a single command-line argument.
-			if (waveFileName.Contains(" "))
+			// Paths containing spaces or backslashes are quoted so each stays a single command-line
+			// argument, backslashes included.
+			if (waveFileName.Contains(" ") || waveFileName.Contains("\\"))
 			{
 				waveFileName = "\"" + waveFileName + "\"";
 			}
 
 			string outputFileName = pOutputFileName;
-			if (outputFileName.Contains(" "))
+			if (outputFileName.Contains(" ") || outputFileName.Contains("\\"))
 			{
 				outputFileName = "\"" + outputFileName + "\"";
 			}
