@@ -193,6 +193,21 @@ namespace CD2WebAudio3Lib
             }
         }
 
+        /// <summary>
+        /// The sermon web service's address. Empty keeps the proxy's own.
+        /// </summary>
+        public string SermonUrl
+        {
+            get
+            {
+                return Get_String_Setting(m_SectionName, "sermonUrl", String.Empty);
+            }
+            set
+            {
+                Set_String_Setting(m_SectionName, "sermonUrl", value);
+            }
+        }
+
 		/// <summary>
 		/// An empty port is replaced by 21 when the FTP address is resolved.
 		/// </summary>
