@@ -56,7 +56,16 @@ namespace CD2WebAudio3Lib
 			long previousAmt = 0;
 			while (!m_Finished && m_CurrentAttempt < m_TotalAttempts)
 			{
-				if (try_To_Send(previousAmt))
+				bool sent = false;
+				try
+				{
+					sent = try_To_Send(previousAmt);
+				}
+				catch
+				{
+					// A send that fails part way counts as a failed attempt.
+				}
+				if (sent)
 					m_Finished = true;
 				else
 				{
@@ -128,7 +137,7 @@ namespace CD2WebAudio3Lib
 						Application.DoEvents();
 						// Integer percentage. For example, 500,000 of 1,000,000 bytes sent reports
 						// 50.
-						FTPProgress(this, ((startAt + sendAmt) * 100) / fileContents.Length, retryString);
+						FTPProgress(this, ((startAt + sendAmt) * 100L) / fileContents.Length, retryString);
 						Application.DoEvents();
 						startAt += sendAmt;
 
