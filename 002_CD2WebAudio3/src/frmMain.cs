@@ -110,6 +110,7 @@ namespace CD2WebAudio3UI
 			FormClosing += (pSender, pArgs) => save_Settings();
 			m_Poll.Tick += poll_Tick;
 			m_Poll.Start();
+			Disposed += (pSender, pArgs) => m_Poll.Dispose();
 		}
 
 		/// <summary>
