@@ -29,6 +29,8 @@ class CuttingDTPHandler(DTPHandler):
             self._resp = ("426 Cut short by the stand-in; transfer aborted.", logger.warning)
             self.close()
 
+    handle_read_event = handle_read  # DTPHandler reads through its own alias of handle_read.
+
 
 class SiteFTPHandler(FTPHandler):
     dtp_handler = CuttingDTPHandler

@@ -83,7 +83,9 @@ public class LibraryTests
         Assert.True(new mp3_creator().Create_MP3(l_Wave, l_Mp3, 128, "The Speaker", "The Title", "(c) Church", 1000));
 
         Assert.Equal("older", File.ReadAllText(Directory.GetFiles(l_Folder, "out.mp3.2*").Single()));
-        TagLib.Id3v2.Tag l_Tag = (TagLib.Id3v2.Tag)TagLib.File.Create(l_Mp3).GetTag(TagLib.TagTypes.Id3v2);
+        TagLib.File l_File = TagLib.File.Create(l_Mp3);
+        Assert.Equal(0xFF, File.ReadAllBytes(l_Mp3)[l_File.InvariantStartPosition]);
+        TagLib.Id3v2.Tag l_Tag = (TagLib.Id3v2.Tag)l_File.GetTag(TagLib.TagTypes.Id3v2);
         Assert.Equal(
             new[] { "The Speaker", "The Title", "(c) Church", "1000" },
             new[] { "TPE1", "TIT2", "TCOP", "TLEN" }.Select(l_Id => TagLib.Id3v2.TextInformationFrame.Get(l_Tag, l_Id, false).ToString()));
@@ -134,7 +136,6 @@ public class LibraryTests
         Assert.Equal("older", File.ReadAllText(Directory.GetFiles(l_Folder).Single(l_Path => l_Path.Contains("19700101_Sermon.mp3."))));
 
         string l_First = m_Functions.Get_Temp_FileName("tmp", false);
-        File.WriteAllText(l_First, "temp");
         string l_Second = m_Functions.Get_Temp_FileName(".tmp", false);
         File.WriteAllText(l_Second, "temp");
         Assert.Matches(@"~cd2web\d{4}\.tmp$", l_First);

@@ -111,6 +111,7 @@ public class PublishTests : IClassFixture<Site>
     public void Resolve_FTP_Address_resolves_the_host_and_checks_the_account()
     {
         Assert.Equal("127.0.0.1:21/dir", resolve_ftp.Resolve_FTP_Address("ftp://localhost/dir", "", "", ""));
+        Assert.Equal("[::1]:21/dir", resolve_ftp.Resolve_FTP_Address("::1/dir", "", "", ""));
         Assert.ThrowsAny<WebException>(() => resolve_ftp.Resolve_FTP_Address("localhost", Site.User, "wrong", m_Site.FtpPort.ToString()));
     }
 

@@ -52,6 +52,9 @@ namespace CD2WebAudio3Lib
 					rename_File();
 				}
 			}
+			// Without a listing, an older file of the same name could be overwritten.
+			if (m_RetryFileExists > 0)
+				return false;
 
 			long previousAmt = 0;
 			while (!m_Finished && m_CurrentAttempt < m_TotalAttempts)
@@ -260,7 +263,7 @@ namespace CD2WebAudio3Lib
 			request.Method = WebRequestMethods.Ftp.Rename;
 			// The existing remote file gets a timestamp suffix, so the new upload does not replace
 			// it.
-			request.RenameTo = ftp_File_Name() + String.Format(".{0}", DateTime.Now.ToString("yyyyMMddhhmmss"));
+			request.RenameTo = ftp_File_Name() + String.Format(".{0}", DateTime.Now.ToString("yyyyMMddHHmmss"));
 			request.UseBinary = true;
 			request.KeepAlive = false;
 			FtpWebResponse response = (FtpWebResponse)request.GetResponse();

@@ -258,7 +258,7 @@ namespace CD2WebAudio3Lib
             }
 
             // Names run ~cd2web0000, ~cd2web0001 and so on. The first one that doesn't exist is
-            // taken, but it is not created, so two callers could pick the same name.
+            // taken and created at once, so no later call picks it again.
             int i = 0;
 
             string l_CandidateFileName =
@@ -270,6 +270,7 @@ namespace CD2WebAudio3Lib
                 l_CandidateFileName =
                     l_ReturnValue + "~cd2web" + i.ToString().PadLeft(4, '0') + l_Extension;
             }
+            File.Create(l_CandidateFileName).Dispose();
 
             // When pKeep is false, the file is deleted when Dispose runs. Adding the same name
             // twice throws.
@@ -335,7 +336,7 @@ namespace CD2WebAudio3Lib
                 if (pRenameIfExists)
                 {
                     // Move the existing file aside so the new one can be saved
-                    l_Target.MoveTo(pDestination + "." + DateTime.Now.ToString("yyyyMMddhhmmss"));
+                    l_Target.MoveTo(pDestination + "." + DateTime.Now.ToString("yyyyMMddHHmmss"));
                 }
             }
 

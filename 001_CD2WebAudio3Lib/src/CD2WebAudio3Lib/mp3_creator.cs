@@ -22,7 +22,7 @@ namespace CD2WebAudio3Lib
 			// than overwritten.
 			if (File.Exists(pOutputFileName))
 			{
-				File.Move(pOutputFileName, pOutputFileName + @"." + DateTime.Now.ToString("yyyyMMddhhmmss"));
+				File.Move(pOutputFileName, pOutputFileName + @"." + DateTime.Now.ToString("yyyyMMddHHmmss"));
 			}
 
 			string waveFileName = pWaveFileName;
@@ -50,11 +50,17 @@ namespace CD2WebAudio3Lib
 			process.Start();
 			process.WaitForExit();
 			int result = process.ExitCode;			
+			process.Dispose();
 
-			// Write ID3V2 tags:
-			using (FileStream outFile = new FileStream(pOutputFileName, FileMode.Open))
+			// Write ID3V2 tags in front of the encoded audio:
+			if (result == 0)
 			{
-				FrameManager.Serialize(create_ID3v2_Tags(pAuthor, pTitle, pCopyright, pMilliseconds), outFile);
+				byte[] audio = File.ReadAllBytes(pOutputFileName);
+				using (FileStream outFile = new FileStream(pOutputFileName, FileMode.Create))
+				{
+					FrameManager.Serialize(create_ID3v2_Tags(pAuthor, pTitle, pCopyright, pMilliseconds), outFile);
+					outFile.Write(audio, 0, audio.Length);
+				}
 			}
 
 			return (result == 0);

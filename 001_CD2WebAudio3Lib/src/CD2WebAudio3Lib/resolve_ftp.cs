@@ -39,7 +39,7 @@ namespace CD2WebAudio3Lib
             try
             {
                 ipHeTemp = Dns.GetHostEntry(HostNameAndPath);
-                returnAddress = ipHeTemp.AddressList[0].ToString() + ":" + pPort + path;
+                returnAddress = new UriBuilder("ftp", ipHeTemp.AddressList[0].ToString()).Host + ":" + pPort + path;
             }
             catch (Exception ex)
             {

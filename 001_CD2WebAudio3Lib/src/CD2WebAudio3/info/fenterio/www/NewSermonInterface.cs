@@ -28,7 +28,7 @@ namespace CD2WebAudio3.info.fenterio.www {
         private bool useDefaultCredentialsSetExplicitly;
 
 		public newsermon() {
-            this.Url = "http://www.fenterio.info/admin/sermons/newsermon.asmx";
+            this.Url = "https://www.fenterio.info/admin/sermons/newsermon.asmx";
             if ((this.IsLocalFileSystemWebService(this.Url) == true)) {
                 this.UseDefaultCredentials = true;
                 this.useDefaultCredentialsSetExplicitly = false;
