@@ -112,8 +112,7 @@ namespace CD2WebAudio3Lib
         {
             get
             {
-                // The stored numeric value is cast to int.
-                return (int)Get_Numeric_Setting(m_SectionName, "mp3BitRate");
+                return Get_Numeric_Setting(m_SectionName, "mp3BitRate");
             }
             set
             {

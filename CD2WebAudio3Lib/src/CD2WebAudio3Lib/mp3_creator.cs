@@ -70,19 +70,19 @@ namespace CD2WebAudio3Lib
 		{
 			FrameModel temp = new FrameModel();
 
-			FrameBase tLead = new FrameText("TPE1");
+			FrameText tLead = new FrameText("TPE1");
 			temp.Frames.Add(tLead);
-			(tLead as FrameText).Text = pAuthor;
+			tLead.Text = pAuthor;
 			tLead = new FrameText("TIT2");
 			temp.Frames.Add(tLead);
-			(tLead as FrameText).Text = pTitle;
+			tLead.Text = pTitle;
 			tLead = new FrameText("TCOP");
 			temp.Frames.Add(tLead);
-			(tLead as FrameText).Text = pCopyright;
+			tLead.Text = pCopyright;
 			// TLEN holds the track length in milliseconds.
 			tLead = new FrameText("TLEN");
 			temp.Frames.Add(tLead);
-			(tLead as FrameText).Text = pMilliseconds.ToString();
+			tLead.Text = pMilliseconds.ToString();
 
 			return temp;
 		}

@@ -56,7 +56,7 @@ namespace CD2WebAudio3Lib
                             // The data handler writes through m_Writer while ReadCD runs, so
                             // m_Writer must be assigned before this call.
                             if (cddrive.ReadCD(
-                                (ArrayList)pTracks,
+                                pTracks,
                                 new Ripper.CdDataReadEventHandler(
                                 writeWaveData),
                                 0,
@@ -69,7 +69,7 @@ namespace CD2WebAudio3Lib
                                 // 35280000 bytes read in 20 seconds at 176400 bytes per second
                                 // gives 10.
                                 double bps =
-                                    (double)cddrive.TotalBytes(
+                                    cddrive.TotalBytes(
                                     pTracks) /
                                     tt.TotalSeconds / format.nAvgBytesPerSec;
                             }
@@ -89,7 +89,7 @@ namespace CD2WebAudio3Lib
                         }
                         finally
                         {
-                            ((BinaryWriter)m_Writer).Close();
+                            m_Writer.Close();
                             // Clearing the writer makes any late data callbacks skip writing
                             // instead of using a closed writer.
                             m_Writer = null;
@@ -113,7 +113,7 @@ namespace CD2WebAudio3Lib
         {
             if (m_Writer != null)
             {
-                ((BinaryWriter)m_Writer).Write(
+                m_Writer.Write(
                     ea.Data,
                     0,
                     (int)ea.DataSize);
@@ -123,12 +123,12 @@ namespace CD2WebAudio3Lib
         private void CdReadProgress(object sender, Ripper.ReadProgressEventArgs ea)
         {
             // A zero total would divide by zero below, so no progress is reported for it.
-            if (ea.Bytes2Read.CompareTo(0) == 0)
+            if (ea.Bytes2Read == 0)
             {
                 return;
             }
 
-            decimal l_ProgressPercentage = ((decimal)ea.BytesRead * 100) / (decimal)ea.Bytes2Read;
+            decimal l_ProgressPercentage = ((decimal)ea.BytesRead * 100) / ea.Bytes2Read;
             WaveProgressHandler l_Handler = WaveProgress;
             if (l_Handler != null)
             {
