@@ -68,23 +68,23 @@ namespace CD2WebAudio3Lib
 
 		FrameModel create_ID3v2_Tags(String pAuthor, String pTitle, String pCopyright, int pMilliseconds)
 		{
-			FrameModel temp = new FrameModel();
+			FrameModel tags = new FrameModel();
 
-			FrameText tLead = new FrameText("TPE1");
-			temp.Frames.Add(tLead);
-			tLead.Text = pAuthor;
-			tLead = new FrameText("TIT2");
-			temp.Frames.Add(tLead);
-			tLead.Text = pTitle;
-			tLead = new FrameText("TCOP");
-			temp.Frames.Add(tLead);
-			tLead.Text = pCopyright;
+			FrameText frame = new FrameText("TPE1");
+			tags.Frames.Add(frame);
+			frame.Text = pAuthor;
+			frame = new FrameText("TIT2");
+			tags.Frames.Add(frame);
+			frame.Text = pTitle;
+			frame = new FrameText("TCOP");
+			tags.Frames.Add(frame);
+			frame.Text = pCopyright;
 			// TLEN holds the track length in milliseconds.
-			tLead = new FrameText("TLEN");
-			temp.Frames.Add(tLead);
-			tLead.Text = pMilliseconds.ToString();
+			frame = new FrameText("TLEN");
+			tags.Frames.Add(frame);
+			frame.Text = pMilliseconds.ToString();
 
-			return temp;
+			return tags;
 		}
 
 		public static String Get_Lame_Version()

@@ -15,7 +15,7 @@ namespace CD2WebAudio3Lib
         /// </summary>
         public static string Resolve_FTP_Address(string pHostNameAndPath, string pUserName, string pPassword, String pPort)
         {
-            IPHostEntry ipHeTemp;
+            IPHostEntry hostEntry;
             string HostNameAndPath;
             String returnAddress = string.Empty;
 
@@ -38,8 +38,8 @@ namespace CD2WebAudio3Lib
 
             try
             {
-                ipHeTemp = Dns.GetHostEntry(HostNameAndPath);
-                returnAddress = new UriBuilder("ftp", ipHeTemp.AddressList[0].ToString()).Host + ":" + pPort + path;
+                hostEntry = Dns.GetHostEntry(HostNameAndPath);
+                returnAddress = new UriBuilder("ftp", hostEntry.AddressList[0].ToString()).Host + ":" + pPort + path;
             }
             catch (Exception ex)
             {

@@ -51,7 +51,7 @@ namespace CD2WebAudio3Lib
 
                         try
                         {
-                            DateTime t = DateTime.Now;
+                            DateTime startTime = DateTime.Now;
 
                             // The data handler writes through m_Writer while ReadCD runs, so
                             // m_Writer must be assigned before this call.
@@ -64,14 +64,14 @@ namespace CD2WebAudio3Lib
                                 new Ripper.CdReadProgressEventHandler(CdReadProgress))
                                 > 0)
                             {
-                                TimeSpan tt = DateTime.Now - t;
+                                TimeSpan duration = DateTime.Now - startTime;
                                 // This is read speed as a multiple of real time. For example,
                                 // 35280000 bytes read in 20 seconds at 176400 bytes per second
                                 // gives 10.
-                                double bps =
+                                double speed =
                                     cddrive.TotalBytes(
                                     pTracks) /
-                                    tt.TotalSeconds / format.nAvgBytesPerSec;
+                                    duration.TotalSeconds / format.nAvgBytesPerSec;
                             }
                             else
                             {
