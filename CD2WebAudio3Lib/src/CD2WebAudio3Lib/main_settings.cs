@@ -102,9 +102,7 @@ namespace CD2WebAudio3Lib
             }
             set
             {
-                String stringValue;
-                stringValue = value.X.ToString() + "," + value.Y.ToString();
-                Set_String_Setting(m_SectionName, "mainLocation", stringValue);
+                Set_String_Setting(m_SectionName, "mainLocation", value.X.ToString() + "," + value.Y.ToString());
             }
         }
 
